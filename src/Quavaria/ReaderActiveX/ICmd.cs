@@ -1,0 +1,8 @@
+namespace QUAVARIA.ReaderActiveX
+{
+    public interface ICmd
+    {
+        void Send();
+        void Receive();
+    }
+}
