@@ -337,7 +337,7 @@ namespace Quavaria.ReaderActiveX
                         break;
                     }
 
-                    Hex.HexCmdDto = Cmd.SendCmd();
+                    Hex.HexCmdDto = ReportDto = Cmd.SendCmd();
 
                     IsOpenSuccess = (Hex.HexCmdDto.Code == DtoCode.Success);
 
