@@ -2,7 +2,6 @@
 // 与浏览器一样创建 Quavaria.ReaderActiveX.QuavariaReader，先询问控件是否可安全用于脚本，再传入 JSON 并打印返回的 JSON。
 // 用法：ReaderHost SendCmd|SendCmds '<JSON>'
 using System;
-using Quavaria.ReaderActiveX;
 
 namespace Quavaria.ReaderActiveX.Examples
 {

@@ -169,7 +169,7 @@ namespace Quavaria.ReaderActiveX.Stubs
             return float.Parse(this.SoftwareVersion.Substring(1), System.Globalization.CultureInfo.InvariantCulture) >= 4;
         }
 
-        [DllImport("libc", SetLastError = true)]
+        [DllImport("libc")]
         private static extern int posix_openpt(int Flags);
         [DllImport("libc")]
         private static extern int grantpt(int Fd);
