@@ -76,7 +76,7 @@ namespace Quavaria.ReaderActiveX.Stubs
                 }
 
                 Received.AddRange(Buffer.Take(Length));
-                if (Received.Count >= 5 && Received[Received.Count - 1] == 0xEC)
+                if (Received.Count >= (this.IsV4() ? 5 : 57) && Received[Received.Count - 1] == 0xEC)//V3 只收固定 57 字节的帧
                 {
                     byte[] Answer = this.Answer(Received.ToArray());
                     Received.Clear();

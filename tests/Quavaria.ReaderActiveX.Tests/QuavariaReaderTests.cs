@@ -47,11 +47,14 @@ namespace Quavaria.ReaderActiveX.Tests
         {
             AppConfig.SetVersion(4);
 
-            JObject Report = this.SendCmd(PortParameter(Start("V3.14")), "3000" + new string('0', 104));
+            string Port = PortParameter(Start("V3.14"));
+            JObject Report = this.SendCmd(Port, "3000" + new string('0', 104));
+            JObject Unanswered = this.SendCmd(Port, "3000");//V3 发卡机只收 57 字节的帧，不应答短帧
 
             Assert.Equal("200", (string)Report["Code"]);
             Assert.Equal(3.14f, (float)Report["Data"]["Version"]);
             Assert.Equal(3.14f, AppConfig.GetVersion());
+            Assert.Equal("300", (string)Unanswered["Code"]);
         }
 
         [Fact]
@@ -122,7 +125,7 @@ namespace Quavaria.ReaderActiveX.Tests
         [InlineData(0x33, "999")]
         public void SendCmd_MapsTheReaderStatus(byte Status, string Code)
         {
-            Assert.Equal(Code, (string)this.SendCmd(PortParameter(Start("V3.14", 1, Status)), "2000")["Code"]);
+            Assert.Equal(Code, (string)this.SendCmd(PortParameter(Start("V3.14", 1, Status)), "2000" + new string('0', 104))["Code"]);
         }
 
         [Fact]

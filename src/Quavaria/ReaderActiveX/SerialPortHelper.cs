@@ -89,8 +89,7 @@ namespace Quavaria.ReaderActiveX
                 QuavariaResetEvent.Reset();
                 Thread.Sleep(IsConnected ? 100 : 150);
                 this.SerialPort.Write(WriteBytes, 0, WriteBytes.Length);
-                QuavariaResetEvent.WaitOne(CmdCode == 0x12 ? TimeSpan.FromSeconds(5) : TimeSpan.FromSeconds(1));
-                return this.ReceivedBytes;
+                return QuavariaResetEvent.WaitOne(CmdCode == 0x12 ? TimeSpan.FromSeconds(5) : TimeSpan.FromSeconds(1)) ? this.ReceivedBytes : null;
             }
             catch
             {
