@@ -67,7 +67,10 @@ namespace QUAVARIA.ReaderActiveX
                 QuavariaResetEvent.Reset();
                 Log.InfoFormat("写入数据:[{0}]", WriteBytes.BytesToHexString());
                 SerialPort.Write(WriteBytes, 0, WriteBytes.Length);
-                QuavariaResetEvent.WaitOne(TimeSpan.FromSeconds(1));
+                if (!QuavariaResetEvent.WaitOne(TimeSpan.FromSeconds(1)))
+                {
+                    return null;
+                }
                 Log.InfoFormat("返回数据:[{0}]", ReceivedBytes.BytesToHexString());
                 return ReceivedBytes;
             }
@@ -105,7 +108,7 @@ namespace QUAVARIA.ReaderActiveX
                 int d = 0;
                 while (i < 57)
                 {
-                    d = SerialPort.Read(cache, 0, cache.Length);
+                    d = SerialPort.Read(cache, 0, cache.Length - i);
                     Array.Copy(cache, 0, ReceivedBytes, i, d);
                     i += d;
                 }

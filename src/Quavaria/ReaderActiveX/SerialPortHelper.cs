@@ -146,7 +146,7 @@ namespace Quavaria.ReaderActiveX
                 int PartLength = 0;
                 while (ReadLength < DataLength)
                 {
-                    PartLength = SerialPort.Read(Buffer, 0, Buffer.Length);
+                    PartLength = SerialPort.Read(Buffer, 0, Buffer.Length - ReadLength);
                     Array.Copy(Buffer, 0, ReceivedBytes, ReadLength, PartLength);
                     ReadLength += PartLength;
                 }
