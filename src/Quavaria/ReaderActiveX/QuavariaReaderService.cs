@@ -134,7 +134,7 @@ namespace QUAVARIA.ReaderActiveX
                         break;
                     }
 
-                    item.HexCmdDto = cmd.SendCmd();
+                    item.HexCmdDto = dto = cmd.SendCmd();
                     r = (item.HexCmdDto.Code == DtoCode.Success);
                     if (!r)
                     {
