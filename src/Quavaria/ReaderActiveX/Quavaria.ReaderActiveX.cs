@@ -202,7 +202,7 @@ namespace Quavaria.ReaderActiveX
                 if (ConnectReportDto.Code == DtoCode.Success)
                 {
                     ReaderInfo ReaderInfo = ConnectReportDto.Data as ReaderInfo;
-                    Helper.SetVersion(ReaderInfo == null ? 0 : float.Parse(ReaderInfo.SoftwareVersion.Substring(1)));
+                    Helper.SetVersion(ReaderInfo == null ? 0 : float.Parse(ReaderInfo.SoftwareVersion.Substring(1), System.Globalization.CultureInfo.InvariantCulture));
                     Helper.SetConnect();
                     if (Helper.GetVersion() >= 4)
                     {

@@ -22,7 +22,7 @@ namespace Quavaria.ReaderActiveX.Cmd
 
             #region 升级固件后才有的字段
 
-            if (!string.IsNullOrEmpty(ReaderInfo.SoftwareVersion) && float.Parse(ReaderInfo.SoftwareVersion.Substring(1)) >= 4)
+            if (!string.IsNullOrEmpty(ReaderInfo.SoftwareVersion) && float.Parse(ReaderInfo.SoftwareVersion.Substring(1), System.Globalization.CultureInfo.InvariantCulture) >= 4)
             {
                 ReaderInfo.LockFlag = Struct.CmdContent[14];
                 ReaderInfo.LockUnFlag = Struct.CmdContent[15];
