@@ -19,7 +19,7 @@ namespace Quavaria.ReaderActiveX.Stubs
         private readonly int EnableIC;
         private readonly byte Status;
         private bool IsLocked;
-        private byte[] RandomSum = new byte[4];
+        private byte[] RandomNumber = new byte[4];
         private int Master;
 
         /// <param name="SoftwareVersion">固件版本，如 V4.00、V3.14</param>
@@ -124,10 +124,10 @@ namespace Quavaria.ReaderActiveX.Stubs
             if (this.IsV4())
             {
                 byte LockFlag = this.IsLocked ? (byte)0 : (byte)1;
-                Random.Shared.NextBytes(this.RandomSum);
+                Random.Shared.NextBytes(this.RandomNumber);
                 Content.Add(LockFlag);
                 Content.Add((byte)~LockFlag);
-                Content.AddRange(this.RandomSum);
+                Content.AddRange(this.RandomNumber);
             }
             return Content.ToArray();
         }
@@ -137,7 +137,7 @@ namespace Quavaria.ReaderActiveX.Stubs
         /// </summary>
         private byte[] UnLockBytes()
         {
-            uint Random = (uint)(this.RandomSum[0] << 24 | this.RandomSum[1] << 16 | this.RandomSum[2] << 8 | this.RandomSum[3]);
+            uint Random = (uint)(this.RandomNumber[0] << 24 | this.RandomNumber[1] << 16 | this.RandomNumber[2] << 8 | this.RandomNumber[3]);
             byte[] Bytes = BitConverter.GetBytes(this.Password ^ Random).Reverse().Concat(new byte[4]).ToArray();
             Bytes[4] = (byte)((Bytes[0] + Bytes[1] + Bytes[2] + Bytes[3]) & 0x0F);
             Bytes[5] = (byte)(Bytes[0] ^ Bytes[1] ^ Bytes[2] ^ Bytes[3]);

@@ -91,7 +91,7 @@ namespace Quavaria.ReaderActiveX
         /// <summary>
         /// 请求随机数
         /// </summary>
-        internal string RandomSum { get; set; }
+        internal string RandomNumber { get; set; }
     }
 
     public class CmdParameter
@@ -210,7 +210,7 @@ namespace Quavaria.ReaderActiveX
                         {
                             CmdBase Cmd = CmdAdapter.GetCmdReaderUnLock();
                             Cmd.SetHelper(Helper);
-                            Parameter.RandomSum = ReaderInfo.RandomSum;
+                            Parameter.RandomNumber = ReaderInfo.RandomNumber;
                             Cmd.SetParameter(new CmdParameter { PortParameter = Parameter });
                             Dto UnlockReportDto = Cmd.SendCmd();
                             if (UnlockReportDto.Code != DtoCode.Success)

@@ -26,7 +26,7 @@ namespace Quavaria.ReaderActiveX.Cmd
             {
                 ReaderInfo.LockFlag = Struct.CmdContent[14];
                 ReaderInfo.LockUnFlag = Struct.CmdContent[15];
-                ReaderInfo.RandomSum = ByteUtil.BytesToHexString(Struct.CmdContent, 16, 4);
+                ReaderInfo.RandomNumber = ByteUtil.BytesToHexString(Struct.CmdContent, 16, 4);
             }
 
             #endregion
@@ -56,6 +56,6 @@ namespace Quavaria.ReaderActiveX.Cmd
 
         internal byte LockUnFlag { get; set; }
 
-        internal string RandomSum { get; set; }
+        internal string RandomNumber { get; set; }
     }
 }

@@ -11,12 +11,12 @@ namespace Quavaria.ReaderActiveX.Cmd
             this.Cmd.Status = 0x00;
             this.Cmd.CmdContent = new byte[40 + 8 + 4];
             byte[] Password = BitConverter.GetBytes(Convert.ToInt32(Parameter.PortParameter.Password, 16)).PadLeft(4, 0x00);
-            byte[] RandomSum = BitConverter.GetBytes(Convert.ToInt32(Parameter.PortParameter.RandomSum, 16)).PadLeft(4, 0x00);
+            byte[] RandomNumber = BitConverter.GetBytes(Convert.ToInt32(Parameter.PortParameter.RandomNumber, 16)).PadLeft(4, 0x00);
 
-            this.Cmd.CmdContent[0] = (byte)(Password[3] ^ RandomSum[3]);
-            this.Cmd.CmdContent[1] = (byte)(Password[2] ^ RandomSum[2]);
-            this.Cmd.CmdContent[2] = (byte)(Password[1] ^ RandomSum[1]);
-            this.Cmd.CmdContent[3] = (byte)(Password[0] ^ RandomSum[0]);
+            this.Cmd.CmdContent[0] = (byte)(Password[3] ^ RandomNumber[3]);
+            this.Cmd.CmdContent[1] = (byte)(Password[2] ^ RandomNumber[2]);
+            this.Cmd.CmdContent[2] = (byte)(Password[1] ^ RandomNumber[1]);
+            this.Cmd.CmdContent[3] = (byte)(Password[0] ^ RandomNumber[0]);
             if (Parameter.PortParameter.EnableIC == 1)
             {
                 this.Cmd.CmdContent[4] = (byte)((Cmd.CmdContent[0] + Cmd.CmdContent[1] + Cmd.CmdContent[2] + Cmd.CmdContent[3]) & 0x0F);
