@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using System;
 using System.IO;
 using System.IO.Ports;
-using System.Runtime.Remoting.Messaging;
 using System.Threading;
 using Quavaria.ReaderActiveX.Cmd;
 
@@ -324,30 +323,30 @@ namespace Quavaria.ReaderActiveX
 
                 CmdBase Cmd = CmdAdapter.GetCmdReader();
                 Cmd.SetHelper(Helper);
-                bool IsOpenSuccess = true;
+                bool IsSuccess = true;
                 Dto ReportDto = new Dto();
                 foreach (var Hex in Parameter.HexCmds)
                 {
                     ReportDto = Cmd.SetParameter(new CmdParameter { PortParameter = Parameter.PortParameter, HexCmd = Hex.HexCmd });
 
-                    IsOpenSuccess = (ReportDto.Code == DtoCode.Success);
+                    IsSuccess = (ReportDto.Code == DtoCode.Success);
 
-                    if (!IsOpenSuccess)
+                    if (!IsSuccess)
                     {
                         break;
                     }
 
                     Hex.HexCmdDto = ReportDto = Cmd.SendCmd();
 
-                    IsOpenSuccess = (Hex.HexCmdDto.Code == DtoCode.Success);
+                    IsSuccess = (Hex.HexCmdDto.Code == DtoCode.Success);
 
-                    if (!IsOpenSuccess)
+                    if (!IsSuccess)
                     {
                         break;
                     }
                 }
 
-                return new Dto { Code =( IsOpenSuccess?DtoCode.Success: ReportDto.Code), Data = Parameter.HexCmds, Msg = ReportDto.Msg };
+                return new Dto { Code =( IsSuccess?DtoCode.Success: ReportDto.Code), Data = Parameter.HexCmds, Msg = ReportDto.Msg };
             }
             catch (Exception ex)
             {
