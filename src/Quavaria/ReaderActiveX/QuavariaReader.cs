@@ -38,7 +38,7 @@ namespace Quavaria.ReaderActiveX
 
         public int GetInterfaceSafetyOptions(ref Guid Id, out int SupportedOptions, out int EnabledOptions)
         {
-            ObjectSafetyOptions Options = (ObjectSafetyOptions)(ObjectSafetyOptions.INTERFACESAFE_FOR_UNTRUSTED_CALLER | ObjectSafetyOptions.INTERFACESAFE_FOR_UNTRUSTED_DATA);
+            ObjectSafetyOptions Options = ObjectSafetyOptions.INTERFACESAFE_FOR_UNTRUSTED_CALLER | ObjectSafetyOptions.INTERFACESAFE_FOR_UNTRUSTED_DATA;
 
             SupportedOptions = (int)Options;
             EnabledOptions = (int)Options;
