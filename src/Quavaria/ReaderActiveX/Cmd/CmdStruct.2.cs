@@ -51,7 +51,6 @@ namespace QUAVARIA.ReaderActiveX.Cmd
         public static CmdStruct GetCmdStruct(byte[] Bytes)
         {
             CmdStruct Struct = new CmdStruct();
-            byte CheckSum = 0;
 
             Struct.Head = Bytes[0];
             Struct.CmdCode = Bytes[1];
@@ -59,7 +58,7 @@ namespace QUAVARIA.ReaderActiveX.Cmd
             Struct.CmdContent = Bytes.GetPartBytes(3, 52);
             Struct.Tail = Bytes[56];
 
-            CheckSum = Struct.CalcCheckSum();
+            byte CheckSum = Struct.CalcCheckSum();
 
             if (Bytes[55] == CheckSum)
             {

@@ -62,7 +62,6 @@ namespace Quavaria.ReaderActiveX.Cmd
             }
 
             CmdStruct Struct = new CmdStruct();
-            byte ccs = 0;
             Struct.Head = Bytes[0x00];          //包头
             Struct.CmdCode = Bytes[0x01];       //指令码
             Struct.Status = Bytes[0x02];        //状态码
@@ -70,11 +69,11 @@ namespace Quavaria.ReaderActiveX.Cmd
 
             Struct.Tail = Bytes[Bytes.Length - 0x01];//包尾
 
-            ccs = Struct.CalcCheckSum(SoftwareVersion);//校验和
+            byte CheckSum = Struct.CalcCheckSum(SoftwareVersion);//校验和
 
-            if (Bytes[Bytes.Length - 0x02] == ccs)
+            if (Bytes[Bytes.Length - 0x02] == CheckSum)
             {
-                Struct.CheckSum = ccs;
+                Struct.CheckSum = CheckSum;
                 return Struct;
             }
             return null;
