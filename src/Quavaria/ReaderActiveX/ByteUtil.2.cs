@@ -61,12 +61,12 @@ namespace QUAVARIA.ReaderActiveX
             {
                 return "";
             }
-            var s = "";
+            var HexString = "";
             for (int i = 0; i < Bytes.Length; i++)
             {
-                s += Bytes[i].ToString("X").PadLeft(2, '0');
+                HexString += Bytes[i].ToString("X").PadLeft(2, '0');
             }
-            return s;
+            return HexString;
         }
 
         /// <summary>
@@ -76,12 +76,12 @@ namespace QUAVARIA.ReaderActiveX
         /// <returns></returns>
         public static string BytesToHexString(this byte[] Bytes, int Offset, int Length)
         {
-            var s = "";
+            var HexString = "";
             for (int i = Offset; i < Offset + Length; i++)
             {
-                s += Bytes[i].ToString("X").PadLeft(2, '0');
+                HexString += Bytes[i].ToString("X").PadLeft(2, '0');
             }
-            return s;
+            return HexString;
         }
 
         /// <summary>
@@ -91,22 +91,22 @@ namespace QUAVARIA.ReaderActiveX
         /// <returns></returns>
         public static byte[] HexStringToBytes(this string HexStr)
         {
-            string S = "";
+            string ValidHexStr = "";
             foreach (char C in HexStr)
             {
                 if (Uri.IsHexDigit(C))
                 {
-                    S += C;
+                    ValidHexStr += C;
                 }
             }
-            if (S.Length % 2 != 0)
+            if (ValidHexStr.Length % 2 != 0)
             {
-                S = S.PadLeft(S.Length + 1, '0');
+                ValidHexStr = ValidHexStr.PadLeft(ValidHexStr.Length + 1, '0');
             }
-            var cache = new byte[S.Length / 2];
-            for (int i = 0; i < S.Length; i += 2)
+            var cache = new byte[ValidHexStr.Length / 2];
+            for (int i = 0; i < ValidHexStr.Length; i += 2)
             {
-                cache[i / 2] = Convert.ToByte(S.Substring(i, 2), 16);
+                cache[i / 2] = Convert.ToByte(ValidHexStr.Substring(i, 2), 16);
             }
             return cache;
         }
@@ -143,7 +143,7 @@ namespace QUAVARIA.ReaderActiveX
         /// <param name="Offset"></param>
         /// <param name="Length"></param>
         /// <returns></returns>
-        public static DateTime BytesToDateTime(Byte[] Bytes, int Offset, int Length)
+        public static DateTime BytesToDateTime(byte[] Bytes, int Offset, int Length)
         {
             try
             {
@@ -151,12 +151,12 @@ namespace QUAVARIA.ReaderActiveX
                 Array.Copy(Bytes, Offset, cache, 0, Length);
                 int year = (cache[0] & 0x3F) + 2000;
                 int month = ((cache[0] & 0xC0) >> 4) ^ ((cache[1] & 0xC0) >> 6);
-                Int32 day = cache[2] & 0x1f;
-                Int32 hour = cache[3] & 0x1f;
-                Int32 minute = cache[1] & 0x3f;
-                Int32 date = ((cache[2] & 0xE0) >> 2) ^ ((cache[3] & 0xE0) >> 5);
+                int day = cache[2] & 0x1f;
+                int hour = cache[3] & 0x1f;
+                int minute = cache[1] & 0x3f;
+                int second = ((cache[2] & 0xE0) >> 2) ^ ((cache[3] & 0xE0) >> 5);
 
-                return new DateTime(year, month, day, hour, minute, date);
+                return new DateTime(year, month, day, hour, minute, second);
             }
             catch
             {
