@@ -18,8 +18,6 @@ namespace QUAVARIA.ReaderActiveX
         /// <returns></returns>
         public bool Open(SerialPortParameter Parameter)
         {
-            bool isSucess;
-
             try
             {
                 SerialPort.DataReceived -= SerialPort_DataReceived;
@@ -36,14 +34,13 @@ namespace QUAVARIA.ReaderActiveX
                 {
                     SerialPort.Open();
                 }
-                isSucess = true;
+                return true;
             }
             catch
             {
                 Close();
-                isSucess = false;
+                return false;
             }
-            return isSucess;
         }
 
 
@@ -101,16 +98,16 @@ namespace QUAVARIA.ReaderActiveX
                 while (after > before);
                 IsReceive = true;
 
-                int i = 0;
+                int ReadLength = 0;
                 var cache = new byte[57];
                 ReceivedBytes = new byte[57];
 
-                int d = 0;
-                while (i < 57)
+                int PartLength = 0;
+                while (ReadLength < 57)
                 {
-                    d = SerialPort.Read(cache, 0, cache.Length - i);
-                    Array.Copy(cache, 0, ReceivedBytes, i, d);
-                    i += d;
+                    PartLength = SerialPort.Read(cache, 0, cache.Length - ReadLength);
+                    Array.Copy(cache, 0, ReceivedBytes, ReadLength, PartLength);
+                    ReadLength += PartLength;
                 }
             }
             catch (Exception ex)
