@@ -23,8 +23,7 @@ namespace QUAVARIA.ReaderActiveX
             {
 
                 Parameter.PortName = Port;
-                SerialPortHelper serialPort;
-                serialPort = Open(Parameter);
+                SerialPortHelper serialPort = Open(Parameter);
                 if (serialPort != null)
                 {
                     Thread.Sleep(100);
@@ -123,26 +122,26 @@ namespace QUAVARIA.ReaderActiveX
                 cmd.SetHelper(serialPort);
 
 
-                bool r = true;
+                bool IsSuccess = true;
                 var dto = new Dto();
                 foreach (var item in Parameter.HexCmds)
                 {
                     dto = cmd.SetParameter(new CmdParameter { PortParameter = Parameter.PortParameter, HexCmd = item.HexCmd });
-                    r = (dto.Code == DtoCode.Success);
-                    if (!r)
+                    IsSuccess = (dto.Code == DtoCode.Success);
+                    if (!IsSuccess)
                     {
                         break;
                     }
 
                     item.HexCmdDto = dto = cmd.SendCmd();
-                    r = (item.HexCmdDto.Code == DtoCode.Success);
-                    if (!r)
+                    IsSuccess = (item.HexCmdDto.Code == DtoCode.Success);
+                    if (!IsSuccess)
                     {
                         break;
                     }
                 }
 
-                return new Dto { Code = r ? DtoCode.Success : dto.Code, Data = Parameter.HexCmds, Msg = dto.Msg };
+                return new Dto { Code = IsSuccess ? DtoCode.Success : dto.Code, Data = Parameter.HexCmds, Msg = dto.Msg };
             }
             finally
             {
