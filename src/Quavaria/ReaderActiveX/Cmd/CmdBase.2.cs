@@ -77,19 +77,19 @@ namespace QUAVARIA.ReaderActiveX.Cmd
             try
             {
                 BuilderCmd();
-                var cs = CmdStruct.GetCmdStruct(Helper.Write(Cmd.GetBytes()));
+                var ReceivedStruct = CmdStruct.GetCmdStruct(Helper.Write(Cmd.GetBytes()));
 
-                if (cs != null)
+                if (ReceivedStruct != null)
                 {
-                    if (cs.Status == 0xaa)
+                    if (ReceivedStruct.Status == 0xaa)
                     {
-                        return Analysis(cs);
+                        return Analysis(ReceivedStruct);
                     }
-                    else if (cs.Status == 0x55)
+                    else if (ReceivedStruct.Status == 0x55)
                     {
                         return new Dto { Code = DtoCode.ReaderFail, Msg = "读写器操作失败" };
                     }
-                    else if (cs.Status == 0x51)
+                    else if (ReceivedStruct.Status == 0x51)
                     {
                         return new Dto { Code = DtoCode.ReaderNonSystem, Msg = "非本系统卡" };
                     }

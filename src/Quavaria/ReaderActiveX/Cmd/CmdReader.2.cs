@@ -15,8 +15,7 @@ namespace QUAVARIA.ReaderActiveX.Cmd
 
         protected override Dto Analysis(CmdStruct Struct)
         {
-            var dto = new Dto { Code = DtoCode.Success, Data = new { HexCmd = (Convert.ToString(Struct.CmdCode, 16).PadLeft(2, '0') + Convert.ToString(Struct.Status, 16).PadLeft(2, '0') + Struct.CmdContent.BytesToHexString()).ToUpper() } };
-            return dto;
+            return new Dto { Code = DtoCode.Success, Data = new { HexCmd = (Convert.ToString(Struct.CmdCode, 16).PadLeft(2, '0') + Convert.ToString(Struct.Status, 16).PadLeft(2, '0') + Struct.CmdContent.BytesToHexString()).ToUpper() } };
         }
     }
 }

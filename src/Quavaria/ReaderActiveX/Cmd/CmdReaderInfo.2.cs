@@ -14,8 +14,7 @@ namespace QUAVARIA.ReaderActiveX.Cmd
         protected override Dto Analysis(CmdStruct Struct)
         {
             var CmdContent = Struct.CmdContent;
-            var dto = new Dto { Code = DtoCode.Success, Data = new { Version = ByteUtil.BytesToHexString(CmdContent, 0, 4), SerialNumber = Encoding.Default.GetString(CmdContent, 4, 5), Supplier = Encoding.Default.GetString(CmdContent, 9, 5) } };
-            return dto;
+            return new Dto { Code = DtoCode.Success, Data = new { Version = ByteUtil.BytesToHexString(CmdContent, 0, 4), SerialNumber = Encoding.Default.GetString(CmdContent, 4, 5), Supplier = Encoding.Default.GetString(CmdContent, 9, 5) } };
         }
     }
 }
