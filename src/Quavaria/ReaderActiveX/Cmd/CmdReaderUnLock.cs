@@ -35,12 +35,10 @@ namespace Quavaria.ReaderActiveX.Cmd
 
         protected override Dto Analysis(CmdStruct Struct)
         {
-            Dto UnlockReportDto = new Dto
+            return new Dto
             {
                 Code = Struct != null && Struct.Status == 0xAA ? DtoCode.Success : DtoCode.Fail
             };
-
-            return UnlockReportDto;
         }
     }
 }
